@@ -1,0 +1,32 @@
+using System;
+using System.Data;
+using DataAccessLayer;
+
+public partial class frmLogin : System.Web.UI.Page
+{
+    AccessDB dbobj = new AccessDB();
+
+    protected void btnLogin_Click(object sender, EventArgs e)
+    {
+        DataSet ds = new DataSet();
+        try
+        {
+            dbobj.dbManager.Open();
+            dbobj.dbManager.CreateParameters(2);
+            dbobj.dbManager.AddParameters(0, "@UserLoginID", txtLoginID.Text.Trim(), "Input", 0);
+            dbobj.dbManager.AddParameters(1, "@UserLoginPass", txtPassword.Text.Trim(), "Input", 0);
+            ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_UserLogin");
+        }
+        finally
+        {
+            dbobj.dbManager.Dispose();
+        }
+        if (ds.Tables.Count != 0 && ds.Tables[0].Rows.Count != 0)
+        {
+            Session["UserId"] = Convert.ToInt32(ds.Tables[0].Rows[0]["UserId"]);
+            Session["UserRole"] = Convert.ToString(ds.Tables[0].Rows[0]["RoleNm"]);
+            Response.Redirect("~/MasterForms/UserMaster.aspx");
+        }
+        lblMsg.Text = "Wrong login ID or password";
+    }
+}
