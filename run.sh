@@ -1,5 +1,4 @@
 #!/usr/bin/env bash
-# Installs, builds and starts the user master page on http://127.0.0.1:8080; "./run.sh test" also runs the tests against it.
 set -e
 cd "$(dirname "$0")"
 dpkg -s mono-fastcgi-server4 nginx mariadb-server curl >/dev/null 2>&1 ||

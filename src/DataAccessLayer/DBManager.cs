@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 
 namespace DataAccessLayer
 {
-    public class DBManager : IDisposable
+    public class DBManager
     {
         private SqlConnection connection;
         public string ConnectionString { get; private set; }
