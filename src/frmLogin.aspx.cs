@@ -12,16 +12,16 @@ public partial class frmLogin : System.Web.UI.Page
         try
         {
             dbobj.dbManager.Open();
-            dbobj.dbManager.CreateParameters(2);
+            dbobj.dbManager.CreateParameters(1);
             dbobj.dbManager.AddParameters(0, "@UserLoginID", txtLoginID.Text.Trim(), "Input", 0);
-            dbobj.dbManager.AddParameters(1, "@UserLoginPass", txtPassword.Text.Trim(), "Input", 0);
             ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_UserLogin");
         }
         finally
         {
             dbobj.dbManager.Dispose();
         }
-        if (ds.Tables.Count != 0 && ds.Tables[0].Rows.Count != 0)
+        string stored = ds.Tables.Count != 0 && ds.Tables[0].Rows.Count != 0 ? Convert.ToString(ds.Tables[0].Rows[0]["UserLoginPass"]) : "";
+        if (stored != "" && stored == clsFunction.HashPassword(txtPassword.Text.Trim(), stored.Split(':')[0]))
         {
             Session["UserId"] = Convert.ToInt32(ds.Tables[0].Rows[0]["UserId"]);
             Session["UserRole"] = Convert.ToString(ds.Tables[0].Rows[0]["RoleNm"]);

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using MySqlConnector;
 using Xunit;
 
 public class UserMasterTests
@@ -37,6 +38,15 @@ public class UserMasterTests
 
     static Task<string> Delete(Browser browser, params string[] logins) =>
         browser.Post(Page, [.. logins.Select(l => Tick(Regex.Match(Row(browser.Page, l), "<input [^>]*>").Value)), ("btnDeleteUser", "Delete User")]);
+
+    static string StoredPassword(string login)
+    {
+        using var db = new MySqlConnection("Server=127.0.0.1;User ID=lab;Password=lab;Database=LabDB");
+        db.Open();
+        using var command = new MySqlCommand("SELECT UserLoginPass FROM tbUserMaster WHERE UserLoginID = @login", db);
+        command.Parameters.AddWithValue("@login", login);
+        return (string)command.ExecuteScalar()!;
+    }
 
     static List<string> Names(string page) => Regex.Matches(page, "lnkName_\\d+\" href=[^>]*>([^<]*)<").Select(m => m.Groups[1].Value).ToList();
 
@@ -111,7 +121,8 @@ public class UserMasterTests
     {
         var admin = await SignIn("admin", "admin");
         await admin.Post(Page, ("__EVENTTARGET", "ddlRole"), ("ddlRole", Option(admin.Page, "ddlRole", "Testing Personnel")));
-        var login = NewLogin();
+        string login = NewLogin(), without = NewLogin();
+        await AddUser(admin, without, "Testing Personnel");
         await AddUser(admin, login, "Testing Personnel", "Water", "Soil");
         await View(admin, login);
         Assert.Contains("getElementById('pnlUpdateUser');p.style.display=''", admin.Page);
@@ -120,6 +131,8 @@ public class UserMasterTests
         Assert.Contains("checked", CategoryBox(admin.Page, "chkEditTestCat", "Water"));
         Assert.DoesNotContain("checked", CategoryBox(admin.Page, "chkEditTestCat", "Food"));
         Assert.Contains("checked", CategoryBox(admin.Page, "chkEditTestCat", "Soil"));
+        await View(admin, without);
+        Assert.DoesNotContain("checked", CategoryBox(admin.Page, "chkEditTestCat", "Water"));
     }
 
     [Fact]
@@ -134,6 +147,7 @@ public class UserMasterTests
         Assert.Contains("alert('Record Updated Successfully. ')", user.Page);
         Assert.Contains($">Renamed {login}</a>", user.Page);
         Assert.Contains($"<td>{login}</td>", (await SignIn(login, "pw" + login)).Page);
+        Assert.DoesNotContain("pw" + login, StoredPassword(login));
         await admin.Get(Page);
         Assert.Contains($"Cannot Delete Renamed {login} Because", await Delete(admin, login));
     }

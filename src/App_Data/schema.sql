@@ -8,7 +8,7 @@ CREATE TABLE tbDeptMaster (DeptId INT AUTO_INCREMENT PRIMARY KEY, DeptNm VARCHAR
 CREATE TABLE tbRoleMaster (RoleId INT AUTO_INCREMENT PRIMARY KEY, RoleNm VARCHAR(100), RoleDescription VARCHAR(200));
 CREATE TABLE tbTestCategory (TestCatId INT AUTO_INCREMENT PRIMARY KEY, TestCatNm VARCHAR(100), TestCatDescription VARCHAR(200), Quantity INT);
 CREATE TABLE tbUserMaster (UserId INT AUTO_INCREMENT PRIMARY KEY, UserNm VARCHAR(100), UserAddress VARCHAR(200), UserPhone VARCHAR(50),
-    UserLoginID VARCHAR(50), UserLoginPass VARCHAR(50), RoleID INT, DeptID INT, TestCatID VARCHAR(200));
+    UserLoginID VARCHAR(50), UserLoginPass VARCHAR(100), RoleID INT, DeptID INT, TestCatID VARCHAR(200));
 CREATE TABLE tbAuditData (AuditId INT AUTO_INCREMENT PRIMARY KEY, UserId INT, AuditDateTime VARCHAR(20), ActionCategory INT, RecordId INT,
     Operation VARCHAR(150), ActionComment INT, Status VARCHAR(50));
 
@@ -29,7 +29,7 @@ BEGIN
     IF flag = 2 THEN SELECT t.TestCatId, t.TestCatNm FROM tbTestCategory t ORDER BY t.TestCatId; END IF;
 END//
 CREATE PROCEDURE sp_tbUserMaster(flag INT, UserId INT, UserNm VARCHAR(100), UserAddress VARCHAR(200), UserPhone VARCHAR(50),
-    UserLoginID VARCHAR(50), UserLoginPass VARCHAR(50), RoleID INT, DeptID INT, TestCatID VARCHAR(200),
+    UserLoginID VARCHAR(50), UserLoginPass VARCHAR(100), RoleID INT, DeptID INT, TestCatID VARCHAR(200),
     OUT ResultId INT, OUT OutParaID VARCHAR(150), OUT OutParaTable VARCHAR(150))
 BEGIN
     SET ResultId = 0;
@@ -66,10 +66,10 @@ BEGIN
     INSERT INTO tbAuditData (UserId, AuditDateTime, ActionCategory, RecordId, Operation, ActionComment, Status)
         VALUES (UserId, AuditDateTime, ActionCategory, RecordId, Operation, ActionComment, Status);
 END//
-CREATE PROCEDURE sp_UserLogin(UserLoginID VARCHAR(50), UserLoginPass VARCHAR(50))
+CREATE PROCEDURE sp_UserLogin(UserLoginID VARCHAR(50))
 BEGIN
-    SELECT u.UserId, r.RoleNm FROM tbUserMaster u JOIN tbRoleMaster r ON r.RoleId = u.RoleID
-        WHERE u.UserLoginID = UserLoginID AND u.UserLoginPass = UserLoginPass;
+    SELECT u.UserId, r.RoleNm, u.UserLoginPass FROM tbUserMaster u JOIN tbRoleMaster r ON r.RoleId = u.RoleID
+        WHERE u.UserLoginID = UserLoginID;
 END//
 DELIMITER ;
 
@@ -77,4 +77,4 @@ INSERT INTO tbDeptMaster (DeptNm, DeptDescription) VALUES ('Chemistry', 'Chemica
 INSERT INTO tbRoleMaster (RoleNm, RoleDescription) VALUES ('Administrator', 'Manages users'), ('Testing Personnel', 'Runs tests'), ('Reviewer', 'Reviews results');
 INSERT INTO tbTestCategory (TestCatNm, TestCatDescription, Quantity) VALUES ('Water', 'Water samples', 10), ('Food', 'Food samples', 10), ('Soil', 'Soil samples', 10);
 INSERT INTO tbUserMaster (UserNm, UserAddress, UserPhone, UserLoginID, UserLoginPass, RoleID, DeptID, TestCatID)
-    VALUES ('Administrator', 'Main laboratory', '555-0100', 'admin', 'admin', 1, 3, '');
+    VALUES ('Administrator', 'Main laboratory', '555-0100', 'admin', 'm4pQuY4Kqz8BArIR5bIotQ==:RQFVFeiMR5061FDCypABXfW1nzwcGEGWtQJ0nEhXxjI=', 1, 3, '');

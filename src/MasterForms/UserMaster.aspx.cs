@@ -79,7 +79,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-
+            throw;
         }
         finally
         {
@@ -131,7 +131,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-
+            throw;
         }
         finally
         {
@@ -165,7 +165,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-
+            throw;
         }
         finally
         {
@@ -199,7 +199,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-
+            throw;
         }
 
         finally
@@ -303,7 +303,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
             dbobj.dbManager.AddParameters(3, "@UserAddress", txtAddress.Text.Trim(), "Input", 0);
             dbobj.dbManager.AddParameters(4, "@UserPhone", txtPhoneNo.Text.Trim(), "Input", 0);
             dbobj.dbManager.AddParameters(5, "@UserLoginID", txtUserName.Text.Trim(), "Input", 0);
-            dbobj.dbManager.AddParameters(6, "@UserLoginPass", txtPassword.Text.Trim(), "Input", 0);
+            dbobj.dbManager.AddParameters(6, "@UserLoginPass", clsFunction.HashPassword(txtPassword.Text.Trim()), "Input", 0);
             dbobj.dbManager.AddParameters(7, "@RoleID", Convert.ToInt32(ddlRole.SelectedValue), "Input", 0);
             dbobj.dbManager.AddParameters(8, "@DeptID", Convert.ToInt32(ddlDept.SelectedValue), "Input", 0);
             dbobj.dbManager.AddParameters(9, "@TestCatID", Convert.ToString(selectedValues), "Input", 0);
@@ -327,7 +327,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                 //To Track AuditData
                 clsFunction objAudit;
                 DateTime dt = DateTime.Now;
-                string dttm = dt.ToString("MM/dd/yy hh:mm");
+                string dttm = dt.ToString("MM/dd/yy HH:mm");
                 objAudit = new clsFunction();
                 objAudit.Insert_AuditData(Convert.ToInt32(Session["UserId"]), dttm, Convert.ToInt32(clsFunction.eActionCategory.USER), newuserid, stroperation, Convert.ToInt32(clsFunction.eActionComment.USERCOMM), "Received");
                 BindUserList("", sortOrder);
@@ -350,7 +350,12 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         }
         catch (SqlException)
         {
-
+            throw;
+        }
+        finally
+        {
+            mycon.Close();
+            dbobj.dbManager.Dispose();
         }
     }
     protected void btnSaveUser_Click(object sender, EventArgs e)
@@ -401,17 +406,18 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                 ddlUpdateDept.SelectedValue = Convert.ToString(ds.Tables[0].Rows[0]["DeptId"]).Trim();
                 ddlUpdateRole.SelectedValue = Convert.ToString(ds.Tables[0].Rows[0]["RoleId"]).Trim();
                 string testcatId = Convert.ToString(ds.Tables[0].Rows[0]["TestCatID"]).Trim();
+                chkEditTestCat.ClearSelection();
                 if (testcatId != "")
                 {
                     string[] numbers = testcatId.Split(',');
                     if (numbers.Length > 0)
                     {
                         int j = 0;
-                        while (numbers.Length > 0 && j < numbers.Length)
+                        if (numbers.Length > 0 && j < numbers.Length)
                         {
                             for (int i = 0; i < chkEditTestCat.Items.Count; i++)
                             {
-                                if (j < numbers.Length && chkEditTestCat.Items[i].Value == numbers[j].ToString())
+                                if (Array.IndexOf(numbers, chkEditTestCat.Items[i].Value) >= 0)
                                 {
                                     chkEditTestCat.Items[i].Selected = true;
                                     j++;
@@ -483,6 +489,10 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         {
             txtUpdatePassword.Text = GetStoredPassword(Convert.ToInt32(ViewState["UserId"]));
         }
+        else
+        {
+            txtUpdatePassword.Text = clsFunction.HashPassword(txtUpdatePassword.Text.Trim());
+        }
         //Opens a connecton to the data access layer
         dbobj.dbManager.Open();
         dbobj.dbManager.CreateParameters(13);
@@ -516,7 +526,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
             //To Track AuditData
             clsFunction objAudit;
             DateTime dt = DateTime.Now;
-            string dttm = dt.ToString("MM/dd/yy hh:mm");
+            string dttm = dt.ToString("MM/dd/yy HH:mm");
             objAudit = new clsFunction();
             objAudit.Insert_AuditData(Convert.ToInt32(Session["UserId"]), dttm, Convert.ToInt32(clsFunction.eActionCategory.MAINUSER), newuserid, stroperation, Convert.ToInt32(clsFunction.eActionComment.MAINUSERCOMM), "Received");
             BindUserList("", sortOrder);
@@ -576,7 +586,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                         //To Track AuditData
                         clsFunction objAudit;
                         DateTime dt = DateTime.Now;
-                        string dttm = dt.ToString("MM/dd/yy hh:mm");
+                        string dttm = dt.ToString("MM/dd/yy HH:mm");
                         objAudit = new clsFunction();
                         objAudit.Insert_AuditData(Convert.ToInt32(Session["UserId"]), dttm, Convert.ToInt32(clsFunction.eActionCategory.USERDEL), newuserid, stroperation, Convert.ToInt32(clsFunction.eActionComment.USERDELCOMM), "Received");
                     }
@@ -595,7 +605,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                 }
                 catch (Exception ex)
                 {
-
+                    strDeleteOrNotEmpty = (strDeleteOrNotEmpty == "" ? "" : strDeleteOrNotEmpty + ",") + ((LinkButton)gvr.FindControl("lnkName")).Text;
                 }
             }
         }
