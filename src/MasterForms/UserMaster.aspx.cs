@@ -77,10 +77,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                 }
             }
         }
-        catch (Exception ex)
-        {
-            throw;
-        }
         finally
         {
             dbobj.dbManager.Dispose();
@@ -129,10 +125,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                 }
             }
         }
-        catch (Exception ex)
-        {
-            throw;
-        }
         finally
         {
             dbobj.dbManager.Dispose();
@@ -162,10 +154,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                 chkTestCat.DataBind();
 
             }
-        }
-        catch (Exception ex)
-        {
-            throw;
         }
         finally
         {
@@ -197,11 +185,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                 chkEditTestCat.DataBind();
             }          
         }
-        catch (Exception ex)
-        {
-            throw;
-        }
-
         finally
         {
             dbobj.dbManager.Dispose();
@@ -347,10 +330,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                 string Script = "<script language=\"javascript\">alert('" + strMessage + "'); </script>";
                 System.Web.UI.ScriptManager.RegisterStartupScript(this.Page, typeof(System.Web.UI.Page), "UserMessage", Script, false);
             }
-        }
-        catch (SqlException)
-        {
-            throw;
         }
         finally
         {
