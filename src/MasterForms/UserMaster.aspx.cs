@@ -289,7 +289,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
             dbobj.dbManager.AddParameters(6, "@UserLoginPass", clsFunction.HashPassword(txtPassword.Text.Trim()), "Input", 0);
             dbobj.dbManager.AddParameters(7, "@RoleID", Convert.ToInt32(ddlRole.SelectedValue), "Input", 0);
             dbobj.dbManager.AddParameters(8, "@DeptID", Convert.ToInt32(ddlDept.SelectedValue), "Input", 0);
-            dbobj.dbManager.AddParameters(9, "@TestCatID", Convert.ToString(selectedValues), "Input", 0);
+            dbobj.dbManager.AddParameters(9, "@TestCatID", selectedValues, "Input", 0);
             dbobj.dbManager.AddParameters(10, "@ResultId", 0, "Output", 0);
             dbobj.dbManager.AddParameters(11, "@OutParaID", "inoutparam", "Output", 150);
             dbobj.dbManager.AddParameters(12, "@OutParaTable", "inoutparam", "Output", 150);
@@ -299,11 +299,11 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
             if (Convert.ToUInt32(dbobj.dbManager.Parameters[10].Value) == (uint)clsFunction.eResultState.RECORD_SAVED)
             {
                 //To Track AuditData
-                if (Convert.ToString(dbobj.dbManager.Parameters[11].Value.ToString().Trim()) != "")
+                if (dbobj.dbManager.Parameters[11].Value.ToString().Trim() != "")
                 {
-                    newuserid = Convert.ToInt32(Convert.ToString(dbobj.dbManager.Parameters[11].Value.ToString().Trim()));
+                    newuserid = Convert.ToInt32(dbobj.dbManager.Parameters[11].Value.ToString().Trim());
                 }
-                if (Convert.ToString(dbobj.dbManager.Parameters[12].Value.ToString().Trim()) != "")
+                if (dbobj.dbManager.Parameters[12].Value.ToString().Trim() != "")
                 {
                     stroperation = dbobj.dbManager.Parameters[12].Value.ToString().Trim();
                 }
@@ -343,7 +343,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
     }
     protected void gdvUserList_RowCommand(object sender, GridViewCommandEventArgs e)
     {
-        if (e.CommandName.ToString().Trim() == "View")
+        if (e.CommandName.Trim() == "View")
         {
             int userId = Convert.ToInt32(e.CommandArgument);
             ViewState["UserId"] = Convert.ToString(userId);
@@ -484,7 +484,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         dbobj.dbManager.AddParameters(6, "@UserLoginPass", txtUpdatePassword.Text.Trim(), "Input", 0);
         dbobj.dbManager.AddParameters(7, "@RoleID", Convert.ToInt32(ddlUpdateRole.SelectedValue), "Input", 0);
         dbobj.dbManager.AddParameters(8, "@DeptID", Convert.ToInt32(ddlUpdateDept.SelectedValue), "Input", 0);
-        dbobj.dbManager.AddParameters(9, "@TestCatID", Convert.ToString(selectedValues), "Input", 0);
+        dbobj.dbManager.AddParameters(9, "@TestCatID", selectedValues, "Input", 0);
         dbobj.dbManager.AddParameters(10, "@ResultId", 0, "Output", 0);
         dbobj.dbManager.AddParameters(11, "@OutParaID", "inoutparam", "Output", 150);
         dbobj.dbManager.AddParameters(12, "@OutParaTable", "inoutparam", "Output", 150);
@@ -494,11 +494,11 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         if (Convert.ToUInt32(dbobj.dbManager.Parameters[10].Value) == (uint)clsFunction.eResultState.RECORD_SAVED)
         {
             //To Track AuditData
-            if (Convert.ToString(dbobj.dbManager.Parameters[11].Value.ToString().Trim()) != "")
+            if (dbobj.dbManager.Parameters[11].Value.ToString().Trim() != "")
             {
-                newuserid = Convert.ToInt32(Convert.ToString(dbobj.dbManager.Parameters[11].Value.ToString().Trim()));
+                newuserid = Convert.ToInt32(dbobj.dbManager.Parameters[11].Value.ToString().Trim());
             }
-            if (Convert.ToString(dbobj.dbManager.Parameters[12].Value.ToString().Trim()) != "")
+            if (dbobj.dbManager.Parameters[12].Value.ToString().Trim() != "")
             {
                 stroperation = dbobj.dbManager.Parameters[12].Value.ToString().Trim();
             }
@@ -554,11 +554,11 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                     if (dbobj.dbManager.Parameters[9].Value.ToString().Trim() == "0")
                     {
                         //To Track AuditData
-                        if (Convert.ToString(dbobj.dbManager.Parameters[10].Value.ToString().Trim()) != "")
+                        if (dbobj.dbManager.Parameters[10].Value.ToString().Trim() != "")
                         {
-                            newuserid = Convert.ToInt32(Convert.ToString(dbobj.dbManager.Parameters[10].Value.ToString().Trim()));
+                            newuserid = Convert.ToInt32(dbobj.dbManager.Parameters[10].Value.ToString().Trim());
                         }
-                        if (Convert.ToString(dbobj.dbManager.Parameters[11].Value.ToString().Trim()) != "")
+                        if (dbobj.dbManager.Parameters[11].Value.ToString().Trim() != "")
                         {
                             stroperation = dbobj.dbManager.Parameters[11].Value.ToString().Trim();
                         }
