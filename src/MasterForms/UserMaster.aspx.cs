@@ -40,7 +40,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         {          
             if (IsUpdate == "")
                 ddlDept.Items.Clear();
-            DataSet ds = new DataSet();
             dbobj.dbManager.Open();
             dbobj.dbManager.CreateParameters(7);
             dbobj.dbManager.AddParameters(0, "@flag", 2, "Input", 0);
@@ -50,7 +49,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
             dbobj.dbManager.AddParameters(4, "@ResultId", "inoutparam", "Output", 150);
             dbobj.dbManager.AddParameters(5, "@OutParaID", "inoutparam", "Output", 150);
             dbobj.dbManager.AddParameters(6, "@OutParaTable", "inoutparam", "Output", 150);
-            ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbDeptMaster");
+            DataSet ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbDeptMaster");
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 if (IsUpdate == "")
@@ -88,7 +87,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         {            
             if (IsUpdate == "")
                 ddlRole.Items.Clear();
-            DataSet ds = new DataSet();
             dbobj.dbManager.Open();
             dbobj.dbManager.CreateParameters(7);
             dbobj.dbManager.AddParameters(0, "@flag", 2, "Input", 0);
@@ -98,7 +96,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
             dbobj.dbManager.AddParameters(4, "@ResultId", "inoutparam", "Output", 150);
             dbobj.dbManager.AddParameters(5, "@OutParaID", "inoutparam", "Output", 150);
             dbobj.dbManager.AddParameters(6, "@OutParaTable", "inoutparam", "Output", 150);
-            ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbRoleMaster");
+            DataSet ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbRoleMaster");
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 if (IsUpdate == "")
@@ -134,7 +132,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
     {
         try
         {
-            DataSet ds = new DataSet();
             dbobj.dbManager.Open();
             dbobj.dbManager.CreateParameters(8);
             dbobj.dbManager.AddParameters(0, "@flag", 2, "Input", 0);
@@ -145,7 +142,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
             dbobj.dbManager.AddParameters(5, "@ResultId", "inoutparam", "Output", 150);
             dbobj.dbManager.AddParameters(6, "@OutParaID", "inoutparam", "Output", 150);
             dbobj.dbManager.AddParameters(7, "@OutParaTable", "inoutparam", "Output", 150);
-            ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbTestCategory");
+            DataSet ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbTestCategory");
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 chkTestCat.DataSource = ds.Tables[0];
@@ -165,7 +162,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
     {
         try
         {
-            DataSet ds = new DataSet();
             dbobj.dbManager.Open();
             dbobj.dbManager.CreateParameters(8);
             dbobj.dbManager.AddParameters(0, "@flag", 2, "Input", 0);
@@ -176,7 +172,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
             dbobj.dbManager.AddParameters(5, "@ResultId", "inoutparam", "Output", 150);
             dbobj.dbManager.AddParameters(6, "@OutParaID", "inoutparam", "Output", 150);
             dbobj.dbManager.AddParameters(7, "@OutParaTable", "inoutparam", "Output", 150);
-            ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbTestCategory");
+            DataSet ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbTestCategory");
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 chkEditTestCat.DataSource = ds.Tables[0];
@@ -216,7 +212,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
     {
         gdvUserList.DataSource = null;
         gdvUserList.DataBind();        
-        DataSet ds = new DataSet();
         dbobj.dbManager.Open();
         dbobj.dbManager.CreateParameters(13);
         dbobj.dbManager.AddParameters(0, "@flag", 2, "Input", 0);
@@ -232,13 +227,12 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         dbobj.dbManager.AddParameters(10, "@ResultId", 0, "Output", 0);
         dbobj.dbManager.AddParameters(11, "@OutParaID", "inoutparam", "Output", 150);
         dbobj.dbManager.AddParameters(12, "@OutParaTable", "inoutparam", "Output", 150);
-        ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbUserMaster");
+        DataSet ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbUserMaster");
         if (ds.Tables.Count != 0)
         {
             if (ds.Tables[0].Rows.Count != 0)
             {
-                DataView dv = new DataView();
-                dv = ds.Tables[0].DefaultView;
+                DataView dv = ds.Tables[0].DefaultView;
                 if (sortExp != string.Empty)
                 {
                     dv.Sort = string.Format("{0} {1}", sortExp, sortDir);
@@ -295,7 +289,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
             dbobj.dbManager.AddParameters(12, "@OutParaTable", "inoutparam", "Output", 150);
             dbobj.dbManager.ExecuteNonQuery(CommandType.StoredProcedure, "sp_tbUserMaster");
             string strMessage = string.Empty;
-            string strScriptBox = string.Empty;
             if (Convert.ToUInt32(dbobj.dbManager.Parameters[10].Value) == (uint)clsFunction.eResultState.RECORD_SAVED)
             {
                 //To Track AuditData
@@ -308,10 +301,8 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                     stroperation = dbobj.dbManager.Parameters[12].Value.ToString().Trim();
                 }
                 //To Track AuditData
-                clsFunction objAudit;
-                DateTime dt = DateTime.Now;
-                string dttm = dt.ToString("MM/dd/yy HH:mm");
-                objAudit = new clsFunction();
+                string dttm = DateTime.Now.ToString("MM/dd/yy HH:mm");
+                clsFunction objAudit = new clsFunction();
                 objAudit.Insert_AuditData(Convert.ToInt32(Session["UserId"]), dttm, Convert.ToInt32(clsFunction.eActionCategory.USER), newuserid, stroperation, Convert.ToInt32(clsFunction.eActionComment.USERCOMM), "Received");
                 BindUserList("", sortOrder);
 
@@ -356,7 +347,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
 
     private void GetUserDetails(int userId)
     {
-        DataSet ds = new DataSet();
         dbobj.dbManager.Open();
         dbobj.dbManager.CreateParameters(13);
         dbobj.dbManager.AddParameters(0, "@flag", 3, "Input", 0);
@@ -372,7 +362,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         dbobj.dbManager.AddParameters(10, "@ResultId", 0, "Output", 0);
         dbobj.dbManager.AddParameters(11, "@OutParaID", "inoutparam", "Output", 150);
         dbobj.dbManager.AddParameters(12, "@OutParaTable", "inoutparam", "Output", 150);
-        ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbUserMaster");
+        DataSet ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbUserMaster");
         if (ds.Tables.Count != 0)
         {
             if (ds.Tables[0].Rows.Count != 0)
@@ -391,20 +381,15 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                     string[] numbers = testcatId.Split(',');
                     if (numbers.Length > 0)
                     {
-                        int j = 0;
-                        if (numbers.Length > 0 && j < numbers.Length)
+                        for (int i = 0; i < chkEditTestCat.Items.Count; i++)
                         {
-                            for (int i = 0; i < chkEditTestCat.Items.Count; i++)
+                            if (Array.IndexOf(numbers, chkEditTestCat.Items[i].Value) >= 0)
                             {
-                                if (Array.IndexOf(numbers, chkEditTestCat.Items[i].Value) >= 0)
-                                {
-                                    chkEditTestCat.Items[i].Selected = true;
-                                    j++;
-                                }
-                                else
-                                {
-                                    chkEditTestCat.Items[i].Selected = false;
-                                }
+                                chkEditTestCat.Items[i].Selected = true;
+                            }
+                            else
+                            {
+                                chkEditTestCat.Items[i].Selected = false;
                             }
                         }
 
@@ -425,7 +410,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
     }
     private string GetStoredPassword(int userId)
     {
-        DataSet ds = new DataSet();
         dbobj.dbManager.Open();
         dbobj.dbManager.CreateParameters(13);
         dbobj.dbManager.AddParameters(0, "@flag", 3, "Input", 0);
@@ -441,7 +425,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         dbobj.dbManager.AddParameters(10, "@ResultId", 0, "Output", 0);
         dbobj.dbManager.AddParameters(11, "@OutParaID", "inoutparam", "Output", 150);
         dbobj.dbManager.AddParameters(12, "@OutParaTable", "inoutparam", "Output", 150);
-        ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbUserMaster");
+        DataSet ds = dbobj.dbManager.ExecuteDataSet(CommandType.StoredProcedure, "sp_tbUserMaster");
         if (ds.Tables.Count != 0 && ds.Tables[0].Rows.Count != 0)
         {
             return Convert.ToString(ds.Tables[0].Rows[0]["UserLoginPass"]).Trim();
@@ -490,7 +474,6 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
         dbobj.dbManager.AddParameters(12, "@OutParaTable", "inoutparam", "Output", 150);
         dbobj.dbManager.ExecuteNonQuery(CommandType.StoredProcedure, "sp_tbUserMaster");
         string strMessage = string.Empty;
-        string strScriptBox = string.Empty;
         if (Convert.ToUInt32(dbobj.dbManager.Parameters[10].Value) == (uint)clsFunction.eResultState.RECORD_SAVED)
         {
             //To Track AuditData
@@ -503,10 +486,8 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                 stroperation = dbobj.dbManager.Parameters[12].Value.ToString().Trim();
             }
             //To Track AuditData
-            clsFunction objAudit;
-            DateTime dt = DateTime.Now;
-            string dttm = dt.ToString("MM/dd/yy HH:mm");
-            objAudit = new clsFunction();
+            string dttm = DateTime.Now.ToString("MM/dd/yy HH:mm");
+            clsFunction objAudit = new clsFunction();
             objAudit.Insert_AuditData(Convert.ToInt32(Session["UserId"]), dttm, Convert.ToInt32(clsFunction.eActionCategory.MAINUSER), newuserid, stroperation, Convert.ToInt32(clsFunction.eActionComment.MAINUSERCOMM), "Received");
             BindUserList("", sortOrder);
             hdnpwd.Value = string.Empty;
@@ -563,10 +544,8 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                             stroperation = dbobj.dbManager.Parameters[11].Value.ToString().Trim();
                         }
                         //To Track AuditData
-                        clsFunction objAudit;
-                        DateTime dt = DateTime.Now;
-                        string dttm = dt.ToString("MM/dd/yy HH:mm");
-                        objAudit = new clsFunction();
+                        string dttm = DateTime.Now.ToString("MM/dd/yy HH:mm");
+                        clsFunction objAudit = new clsFunction();
                         objAudit.Insert_AuditData(Convert.ToInt32(Session["UserId"]), dttm, Convert.ToInt32(clsFunction.eActionCategory.USERDEL), newuserid, stroperation, Convert.ToInt32(clsFunction.eActionComment.USERDELCOMM), "Received");
                     }
                     else
@@ -582,7 +561,7 @@ public partial class MasterForms_UserMaster : System.Web.UI.Page
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     strDeleteOrNotEmpty = (strDeleteOrNotEmpty == "" ? "" : strDeleteOrNotEmpty + ",") + ((LinkButton)gvr.FindControl("lnkName")).Text;
                 }
